@@ -55,20 +55,20 @@ namespace HHD264
             }
         }
 
+        static void PutUInt32(byte[] Buffer, int Index, UInt32 Value)
+        {
+            byte[] target = BitConverter.GetBytes(Value);
+            if (BitConverter.IsLittleEndian)
+            {
+                Array.Reverse(target);
+            }
+            Array.Copy(target, 0, Buffer, Index, 4);
+        }
+
         public static void CreateTCPCommand(ref byte[] CMDBuffer, DEVICECOMMANDS Command, ref byte[] Payload)
         {
-            byte[] target = BitConverter.GetBytes(Convert.ToUInt32(Command));
-            if (BitConverter.IsLittleEndian)
-            {
-                Array.Reverse(target);
-            }
-            Array.Copy(target, 0, CMDBuffer, 0, 4);
-            target = BitConverter.GetBytes(Convert.ToUInt32(Payload.Length));
-            if (BitConverter.IsLittleEndian)
-            {
-                Array.Reverse(target);
-            }
-            Array.Copy(target, 0, CMDBuffer, 4, 4);
+            PutUInt32(CMDBuffer, 0, Convert.ToUInt32(Command));
+            PutUInt32(CMDBuffer, 4, Convert.ToUInt32(Payload.Length));
             if (Device == null || !Device.Connected)
             {
                 Device = new TcpClient();
