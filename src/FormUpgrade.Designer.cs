@@ -108,10 +108,10 @@ namespace HHD264
         private System.Windows.Forms.TextBox textBoxUpgradeFormFilename;
         private System.Windows.Forms.Button buttonUpgradeFormCancel;
 
-        public FormUpgrade(DebugForm DbfForm)
+        public FormUpgrade(DebugForm DbgForm)
         {
             InitializeComponent();
-            _DbgForm = DbfForm;
+            _DbgForm = DbgForm;
         }
 
         private void buttonUpgradeFormCancel_Click(object sender, EventArgs e)
@@ -121,10 +121,10 @@ namespace HHD264
 
         public bool ReadBinImage(string BinFile)
         {
-            bool TRUTH = false;
+            bool Success = false;
             if (System.IO.File.Exists(BinFile))
             {
-                TRUTH = true;
+                Success = true;
                 try
                 {
                     using (BinaryReader BinR = new BinaryReader(File.Open(BinFile, FileMode.Open, FileAccess.Read)))
@@ -137,15 +137,15 @@ namespace HHD264
                 catch (FileNotFoundException) // FileNotFoundException
                 {
                     _DbgForm.Error("ERROR ReadBinImage() Unable to open file - (" + Marshal.GetLastWin32Error().ToString() + ")\n", true, null);
-                    TRUTH = false;
+                    Success = false;
                 }
             }
             else
             {
                 _DbgForm.Error("ERROR ReadBinImage() File doesn't exist - (" + Marshal.GetLastWin32Error().ToString() + ")\n", true, null);
-                TRUTH = false;
+                Success = false;
             }
-            return (TRUTH);
+            return (Success);
         }
 
         private void buttonUpgradeFormSelectFile_Click(object sender, EventArgs e)
@@ -170,22 +170,22 @@ namespace HHD264
                         while (Count > 0)
                         {
                             byte[] CMDBuffer = new byte[20];
-                            byte[] qState = new byte[0];
-                            Array.Resize(ref qState, 13);
-                            qState[0] = 1;
+                            byte[] Payload = new byte[0];
+                            Array.Resize(ref Payload, 13);
+                            Payload[0] = 1;
                             byte[] target = new byte[4];
                             target = BitConverter.GetBytes(Convert.ToUInt32(Memory.Length));
                             if (BitConverter.IsLittleEndian)
                             {
                                 Array.Reverse(target);
                             }
-                            Array.Copy(target, 0, qState, 1, 4);
+                            Array.Copy(target, 0, Payload, 1, 4);
                             target = BitConverter.GetBytes(Convert.ToUInt32(Offset));
                             if (BitConverter.IsLittleEndian)
                             {
                                 Array.Reverse(target);
                             }
-                            Array.Copy(target, 0, qState, 5, 4);
+                            Array.Copy(target, 0, Payload, 5, 4);
                             if (Count < 8192)
                             {
                                 ChunkSize = (int)(Memory.Length - Offset);
@@ -195,10 +195,10 @@ namespace HHD264
                             {
                                 Array.Reverse(target);
                             }
-                            Array.Copy(target, 0, qState, 9, 4);
-                            Array.Resize(ref qState, ChunkSize + 13);
-                            Array.Copy(Memory, Offset, qState, 13, ChunkSize);
-                            HHD264.Form1.CreateTCPCommand(ref CMDBuffer, HHD264.Form1.DEVICECOMMANDS.COMMAND_UPGRADE_FIRMWARE, ref qState);
+                            Array.Copy(target, 0, Payload, 9, 4);
+                            Array.Resize(ref Payload, ChunkSize + 13);
+                            Array.Copy(Memory, Offset, Payload, 13, ChunkSize);
+                            HHD264.Form1.CreateTCPCommand(ref CMDBuffer, HHD264.Form1.DEVICECOMMANDS.COMMAND_UPGRADE_FIRMWARE, ref Payload);
 
                             Console.WriteLine("Sent {0}", Offset);
 
