@@ -145,7 +145,7 @@ namespace HHD264
                 _DbgForm.Error("ERROR ReadBinImage() File doesn't exist - (" + Marshal.GetLastWin32Error().ToString() + ")\n", true, null);
                 Success = false;
             }
-            return (Success);
+            return Success;
         }
 
         private void buttonUpgradeFormSelectFile_Click(object sender, EventArgs e)
@@ -170,17 +170,15 @@ namespace HHD264
                         while (Count > 0)
                         {
                             byte[] CMDBuffer = new byte[20];
-                            byte[] Payload = new byte[0];
-                            Array.Resize(ref Payload, 13);
+                            byte[] Payload = new byte[13];
                             Payload[0] = 1;
-                            byte[] target = new byte[4];
-                            target = BitConverter.GetBytes(Convert.ToUInt32(Memory.Length));
+                            byte[] target = BitConverter.GetBytes(Convert.ToUInt32(Memory.Length));
                             if (BitConverter.IsLittleEndian)
                             {
                                 Array.Reverse(target);
                             }
                             Array.Copy(target, 0, Payload, 1, 4);
-                            target = BitConverter.GetBytes(Convert.ToUInt32(Offset));
+                            target = BitConverter.GetBytes(Offset);
                             if (BitConverter.IsLittleEndian)
                             {
                                 Array.Reverse(target);
@@ -198,7 +196,7 @@ namespace HHD264
                             Array.Copy(target, 0, Payload, 9, 4);
                             Array.Resize(ref Payload, ChunkSize + 13);
                             Array.Copy(Memory, Offset, Payload, 13, ChunkSize);
-                            HHD264.Form1.CreateTCPCommand(ref CMDBuffer, HHD264.Form1.DEVICECOMMANDS.COMMAND_UPGRADE_FIRMWARE, ref Payload);
+                            Form1.CreateTCPCommand(ref CMDBuffer, Form1.DEVICECOMMANDS.COMMAND_UPGRADE_FIRMWARE, ref Payload);
 
                             Console.WriteLine("Sent {0}", Offset);
 
