@@ -184,7 +184,7 @@ namespace HHD264
                                 Array.Reverse(target);
                             }
                             Array.Copy(target, 0, Payload, 5, 4);
-                            if (Count < 8192)
+                            if (Count < ChunkSize)
                             {
                                 ChunkSize = (int)(Memory.Length - Offset);
                             }
